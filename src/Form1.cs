@@ -991,9 +991,12 @@ namespace BrowseSmartSystemComponentVersions
 			// the one-time guard.
 			hasBeenActivated = true;
 			// Order decides row order: registry values first, then discovered software, then the
-			// AutoDeploy entry, then the file walk, which only feeds the detailed table.
+			// tools, then the SS_Dlls files, which only feed the simple table, then the AutoDeploy
+			// entry, then the file walk, which only feeds the detailed table.
 			checkRegistryForVersions();
 			checkDiscoveredComponentsForVersions();
+			checkToolsForVersions();
+			checkDllsForVersions();
 			checkAutodeploy();
 			// This call has no try block, so an unreadable folder ends the walk; the exception is
 			// raised on the worker thread and no rows are added after it.

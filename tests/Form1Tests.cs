@@ -140,6 +140,17 @@ namespace BrowseSmartSystemComponentVersions.Tests
 		}
 
 		[Test]
+		public void dllsFolderFilesAreListedInSimpleTable()
+		{
+			DataSet data = showAndWaitFor("TableDetailed", "Shared.dll");
+
+			DataRow shared = row(data, "TableVersions", "Shared.dll");
+			Assert.AreEqual(installPath + "SS_Dlls", shared["Subsystem"]);
+			Assert.AreEqual(STUB_FILE_VERSION, shared["Version"]);
+			Assert.IsNotNull(row(data, "TableDetailed", "Shared.dll"));
+		}
+
+		[Test]
 		public void viewAllSwitchesGridToDetailedTableAndBack()
 		{
 			showAndWaitFor("TableVersions", "AutoDeploy");
