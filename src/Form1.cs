@@ -372,7 +372,7 @@ namespace BrowseSmartSystemComponentVersions
 				{
 					xlsFileName += "xls";
 				}
-				else if(!xlsFileName.EndsWith(".xls"))
+				else if(!xlsFileName.EndsWith(".xls", StringComparison.OrdinalIgnoreCase))
 				{
 					xlsFileName += ".xls";
 				}
@@ -393,9 +393,11 @@ namespace BrowseSmartSystemComponentVersions
 
 				// We need to create a connection to the file(basically write the connection string without touching the file system directly).
 				// Also notice we create it before of the file is actually created, because of some file locking issues.
+				OleDbConnection myConn = null;
+				OleDbCommand myCommand = null;
 				try
 				{
-					OleDbConnection myConn = new OleDbConnection();
+					myConn = new OleDbConnection();
 					// The Jet 4.0 provider is registered only for 32-bit processes, so this export
 					// only works when the tool runs as 32-bit.
 					myConn.ConnectionString = @"Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + xlsFileName + 
@@ -404,7 +406,7 @@ namespace BrowseSmartSystemComponentVersions
 					myConn.Open();
 					
 					// Create a command to interact with the database.
-					OleDbCommand myCommand = myConn.CreateCommand();
+					myCommand = myConn.CreateCommand();
 					
 					// Create a table(with in our file).
 					myCommand.CommandText = "create table [Components] (name text, subsystem text, version text, builddate text)";
@@ -434,14 +436,24 @@ namespace BrowseSmartSystemComponentVersions
 						myCommand.ExecuteNonQuery();
 					}
 					myCommand.Dispose();
-					// Not reached when a statement throws, so the connection then stays open until
-					// it is collected.
 					myConn.Close();
 				}
 				catch(Exception ex)
 				{
 					MessageBox.Show(this, "An error occurred while creating the file: \r\n" + ex, ex.GetType().ToString(),
 						MessageBoxButtons.OK, MessageBoxIcon.Error);
+				}
+				finally
+				{
+					// Also reached when a statement throws, so the file is not left locked.
+					if(myCommand != null)
+					{
+						myCommand.Dispose();
+					}
+					if(myConn != null)
+					{
+						myConn.Dispose();
+					}
 				}
 			}
 		}
