@@ -757,6 +757,7 @@ namespace BrowseSmartSystemComponentVersions
 				if (key != null)
 				{
 					String basePath = (String)key.GetValue("SmartSystemPath");
+					key.Close();
 					if (basePath != null)
 					{
 						// STR_DLLS_FOLDER_NAME is appended with no separator, so the path only
@@ -801,6 +802,7 @@ namespace BrowseSmartSystemComponentVersions
 			if (key != null)
 			{
 				String basePath = (String)key.GetValue("SmartSystemPath");
+				key.Close();
 				if (basePath != null)
 				{
 					DirectoryInfo di = new DirectoryInfo(basePath);
@@ -910,6 +912,7 @@ namespace BrowseSmartSystemComponentVersions
 				if (key != null)
 				{
 					pathServer = (String)key.GetValue("RootPath");
+					key.Close();
 				}
 			}
 			return pathServer;
