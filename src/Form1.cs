@@ -825,7 +825,7 @@ namespace BrowseSmartSystemComponentVersions
 			foreach (FileInfo file in fi)
 			{
 				// Check theExe file versions.
-				if (file.Extension == ".exe" || file.Extension == ".dll")
+				if (file.Extension.Equals(".exe", StringComparison.OrdinalIgnoreCase) || file.Extension.Equals(".dll", StringComparison.OrdinalIgnoreCase))
 				{
 					FileVersionInfo fvi = FileVersionInfo.GetVersionInfo(file.FullName);
 					String fileVersion = fvi.FileVersion;
@@ -842,12 +842,21 @@ namespace BrowseSmartSystemComponentVersions
 				}
 			}
 
-			// Recurses into every subfolder with no depth limit; one inaccessible folder throws
-			// and ends the whole walk.
+			// Recurses into every subfolder with no depth limit; a subfolder that can't be read,
+			// or is gone, is skipped and the walk goes on.
 			DirectoryInfo[] directories = di.GetDirectories();
 			foreach (DirectoryInfo currentDir in directories)
 			{
-				checkFolderForVersions(currentDir);
+				try
+				{
+					checkFolderForVersions(currentDir);
+				}
+				catch (UnauthorizedAccessException)
+				{
+				}
+				catch (IOException)
+				{
+				}
 			}
 		}
 		#endregion checkFolderForVersions(DirectoryInfo di)
@@ -1013,8 +1022,8 @@ namespace BrowseSmartSystemComponentVersions
 			checkToolsForVersions();
 			checkDllsForVersions();
 			checkAutodeploy();
-			// This call has no try block, so an unreadable folder ends the walk; the exception is
-			// raised on the worker thread and no rows are added after it.
+			// This call has no try block, so an unreadable install folder ends the fill on the
+			// worker thread; unreadable subfolders are skipped inside the walk.
 			checkSmartSystemsDirectoryStructureForVersions();		
 		}
 		#endregion

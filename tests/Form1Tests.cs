@@ -36,6 +36,7 @@ namespace BrowseSmartSystemComponentVersions.Tests
 			File.Copy(versionedDll, Path.Combine(installPath + "sub", "Walked.dll"));
 			File.Copy(versionedDll, Path.Combine(installPath + "SS_Dlls", "Shared.dll"));
 			File.WriteAllText(Path.Combine(installPath + "sub", "Plain.dll"), "no version information");
+			File.WriteAllText(Path.Combine(installPath + "sub", "Upper.EXE"), "no version information");
 			File.WriteAllText(installPath + "notes.txt", "not an .exe or .dll");
 		}
 
@@ -128,12 +129,13 @@ namespace BrowseSmartSystemComponentVersions.Tests
 		[Test]
 		public void fileWalkListsExeAndDllFilesOnlyInDetailedTable()
 		{
-			DataSet data = showAndWaitFor("TableDetailed", "Walked.dll", "Plain.dll");
+			DataSet data = showAndWaitFor("TableDetailed", "Walked.dll", "Plain.dll", "Upper.EXE");
 
 			DataRow walked = row(data, "TableDetailed", "Walked.dll");
 			Assert.AreEqual(installPath + "sub", walked["Subsystem"]);
 			Assert.AreEqual(STUB_FILE_VERSION, walked["Version"]);
 			Assert.AreEqual("No version available", row(data, "TableDetailed", "Plain.dll")["Version"]);
+			Assert.IsNotNull(row(data, "TableDetailed", "Upper.EXE"));
 			Assert.IsNull(row(data, "TableDetailed", "notes.txt"));
 			Assert.IsNull(row(data, "TableVersions", "Walked.dll"));
 			Assert.IsNull(row(data, "TableVersions", "Plain.dll"));
