@@ -487,12 +487,12 @@ namespace BrowseSmartSystemComponentVersions
 				dataTableVersions.Rows.Add(dataRow);
 
 				// Also add to the detailed table.
-				DataRow dataRow1 = dataTableDetailed.NewRow();
-				dataRow1["Name"] = name;
-				dataRow1["Subsystem"] = subsystem;
-				dataRow1["Version"] = version;
-				dataRow1["BuildDate"] = buildDate;
-				dataTableDetailed.Rows.Add(dataRow1);
+				DataRow detailedDataRow = dataTableDetailed.NewRow();
+				detailedDataRow["Name"] = name;
+				detailedDataRow["Subsystem"] = subsystem;
+				detailedDataRow["Version"] = version;
+				detailedDataRow["BuildDate"] = buildDate;
+				dataTableDetailed.Rows.Add(detailedDataRow);
 			}
 		}
 		#endregion addEntryToTable
@@ -588,10 +588,10 @@ namespace BrowseSmartSystemComponentVersions
 					// first one, so each component is listed once.
 					foreach (int lanID in lanIDArray)
 					{
-						String[] l = lan.GetDeviceList(lanID);
-						if (l != null)
+						String[] deviceList = lan.GetDeviceList(lanID);
+						if (deviceList != null)
 						{
-							foreach (String uid in l)
+							foreach (String uid in deviceList)
 							{
 								if (!componentList.Contains(uid))
 								{
@@ -863,7 +863,7 @@ namespace BrowseSmartSystemComponentVersions
 
 		#endregion
 
-		#region minumunphh
+		#region Form1_Load
 		private void Form1_Load(object sender, EventArgs e)
 		{
 			// Size the columns so they are nice and neat.
@@ -872,7 +872,7 @@ namespace BrowseSmartSystemComponentVersions
 			subsystemDataGridViewTextBoxColumn.MinimumWidth = 75;
 			buildDateDataGridViewTextBoxColumn.MinimumWidth = 75;
 		}
-		#endregion minumunphh
+		#endregion Form1_Load
 
 		#region exitToolStripMenuItem_Click
 		private void exitToolStripMenuItem_Click(object sender, EventArgs e)
@@ -961,8 +961,8 @@ namespace BrowseSmartSystemComponentVersions
                         // The third dotted part of the informational version is taken as yymmdd,
                         // for example "1.0.090315" gives 03/15/2009; fewer than three parts, or a
                         // part shorter than six digits, throws and no row is added.
-                        String[] tokens1 = version.Split('.');
-						String yymmdd = tokens1[2];
+                        String[] tokens = version.Split('.');
+						String yymmdd = tokens[2];
 						date = yymmdd;
 						int year = Convert.ToInt32(date.Substring(0, 2)) + 2000;
 						int month = Convert.ToInt32(date.Substring(2, 2));
