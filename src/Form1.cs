@@ -721,17 +721,17 @@ namespace BrowseSmartSystemComponentVersions
 					{
 						if (toolName != null)
 						{
-							String subsystem = String.Empty;
+							String buildDate = String.Empty;
 							String toolVersion = tools.GetVersion(toolName);
 							if (toolVersion != null && toolVersion != String.Empty)
 							{
 								// The fourth argument is the build-date column, so tool rows get
 								// an empty build date.
-								addEntryToTable(toolName, String.Empty, toolVersion, subsystem);
+								addEntryToTable(toolName, String.Empty, toolVersion, buildDate);
 							}
 							else
 							{
-								addEntryToTable(toolName, String.Empty, VERSION_UNAVAILABLE, subsystem);
+								addEntryToTable(toolName, String.Empty, VERSION_UNAVAILABLE, buildDate);
 							}
 						}
 					}
