@@ -963,10 +963,9 @@ namespace BrowseSmartSystemComponentVersions
                         // part shorter than six digits, throws and no row is added.
                         String[] tokens = version.Split('.');
 						String yymmdd = tokens[2];
-						date = yymmdd;
-						int year = Convert.ToInt32(date.Substring(0, 2)) + 2000;
-						int month = Convert.ToInt32(date.Substring(2, 2));
-						int day = Convert.ToInt32(date.Substring(4, 2));
+						int year = Convert.ToInt32(yymmdd.Substring(0, 2)) + 2000;
+						int month = Convert.ToInt32(yymmdd.Substring(2, 2));
+						int day = Convert.ToInt32(yymmdd.Substring(4, 2));
 						DateTime dt = new DateTime(year, month, day);
 						date = dt.ToString("MM/dd/yyyy");
 						break;
