@@ -55,7 +55,7 @@ namespace BrowseSmartSystemComponentVersions
 		private event HandlerTableUpdates delegateThatAddsToSimpleTable;
 		private delegate void HandlerTableUpdates(String name, String subsystem, String version, String buildDate);
 		private System.Windows.Forms.MenuStrip menuStripMain;
-		private ToolStripMenuItem toolStripMenuItem1;
+		private ToolStripMenuItem fileToolStripMenuItem;
 		private ToolStripMenuItem exportToXLSFileToolStripMenuItem;
 		private ToolStripMenuItem exitToolStripMenuItem;
 		private ToolStripMenuItem viewToolStripMenuItem;
@@ -137,7 +137,7 @@ namespace BrowseSmartSystemComponentVersions
 			this.subsystemDataGridViewTextBoxColumn = new System.Windows.Forms.DataGridViewTextBoxColumn();
 			this.buildDateDataGridViewTextBoxColumn = new System.Windows.Forms.DataGridViewTextBoxColumn();
 			this.menuStripMain = new System.Windows.Forms.MenuStrip();
-			this.toolStripMenuItem1 = new System.Windows.Forms.ToolStripMenuItem();
+			this.fileToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.exportToXLSFileToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.exitToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.viewToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
@@ -258,7 +258,7 @@ namespace BrowseSmartSystemComponentVersions
 			// menuStripMain
 			// 
 			this.menuStripMain.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
-            this.toolStripMenuItem1,
+            this.fileToolStripMenuItem,
             this.viewToolStripMenuItem,
             this.helpDropDownToolStripMenuItem});
 			this.menuStripMain.Location = new System.Drawing.Point(0, 0);
@@ -267,14 +267,14 @@ namespace BrowseSmartSystemComponentVersions
 			this.menuStripMain.TabIndex = 6;
 			this.menuStripMain.Text = "menuStrip1";
 			// 
-			// toolStripMenuItem1
+			// fileToolStripMenuItem
 			// 
-			this.toolStripMenuItem1.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+			this.fileToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.exportToXLSFileToolStripMenuItem,
             this.exitToolStripMenuItem});
-			this.toolStripMenuItem1.Name = "toolStripMenuItem1";
-			this.toolStripMenuItem1.Size = new System.Drawing.Size(35, 20);
-			this.toolStripMenuItem1.Text = "File";
+			this.fileToolStripMenuItem.Name = "fileToolStripMenuItem";
+			this.fileToolStripMenuItem.Size = new System.Drawing.Size(35, 20);
+			this.fileToolStripMenuItem.Text = "File";
 			// 
 			// exportToXLSFileToolStripMenuItem
 			// 

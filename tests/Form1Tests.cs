@@ -172,7 +172,7 @@ namespace BrowseSmartSystemComponentVersions.Tests
 		{
 			showAndWaitFor("TableVersions", "AutoDeploy");
 
-			menuItem("toolStripMenuItem1", "exitToolStripMenuItem").PerformClick();
+			menuItem("fileToolStripMenuItem", "exitToolStripMenuItem").PerformClick();
 
 			Assert.IsTrue(form.IsDisposed);
 		}
